@@ -1,0 +1,93 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Windows;
+using System.Windows.Controls;
+using System.Net;
+using Microsoft.Win32;
+
+namespace YouTuber
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void DownloadBtn_Click(object sender, RoutedEventArgs e)
+        {
+            if (cmo.SelectedItem != null)
+            {
+                // The suggested file name is title plus extension, for example "clip.mp4".
+                SaveFileDialog s = new SaveFileDialog();
+                var v = ((cmo.SelectedItem as YoutubeVideo));
+                s.FileName = v.VideoTitle + "." +v.Extention;
+                if (s.ShowDialog() == true)
+                {
+                    startDownload((cmo.SelectedItem as YoutubeVideo).DownloadUrl, s.FileName);
+                }
+            }
+        }
+        void startDownload(string link,string topath)
+        {
+            // A new client for each download, so several downloads can run side by side, each
+            // reporting to the same bar and label.
+            WebClient client = new WebClient();
+
+            client.DownloadProgressChanged += client_DownloadProgressChanged;
+            client.DownloadFileCompleted += client_DownloadFileCompleted;
+
+            // Returns at once. The progress and completion events are raised on the UI thread
+            // because the download starts from it.
+            client.DownloadFileAsync(new Uri(link), topath);
+        }
+        void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            double bytesIn = double.Parse(e.BytesReceived.ToString());
+            double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            // For example, 512 of 2048 bytes gives 25, which truncates to 25 on the bar.
+            double percentage = bytesIn / totalBytes * 100;
+
+            Status.Content = "Downloaded " + e.BytesReceived + " of " + e.TotalBytesToReceive;
+            progressbar.Value = int.Parse(Math.Truncate(percentage).ToString()); ;
+        }
+        void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            Status.Content = "Completed";
+        }
+
+        /// <summary>
+        /// Runs on every keystroke. The list is cleared first, so text that fails to parse leaves
+        /// it empty.
+        /// </summary>
+        private async void Urltxtbox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            var s = new YoutubeUrl();
+            progressbar.IsIndeterminate = true;
+            try
+            {
+                cmo.Items.Clear();
+                Uri imageUri;
+                // Only absolute URIs reach the service, so partial text makes no request.
+                bool result = Uri.TryCreate(Urltxtbox.Text, UriKind.Absolute, out imageUri);
+                if (result)
+                {
+                    // Any network or JSON error is swallowed and the list stays empty.
+                    foreach (var t in await s.getVideos(Urltxtbox.Text))
+                        cmo.Items.Add(t);
+                }
+            }
+            catch
+            {
+
+            }
+          
+            // Runs whether the lookup succeeded or failed.
+            progressbar.IsIndeterminate = false;
+        }
+    }
+}

@@ -2,7 +2,7 @@ using System;
 
 namespace YouTuber
 {
-	public partial class SampleVideo
+	public partial class SampleVideo : YoutubeVideo
 	{
 		/// <summary>
 		/// Parses with the shared settings so that date strings stay as text unless a property is

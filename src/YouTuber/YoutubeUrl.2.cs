@@ -10,6 +10,11 @@ namespace YouTuber
 	public partial class YoutubeUrl
 	{
 		/// <summary>
+		/// The converter service's address; getVideos asks it followed by the encoded page link.
+		/// </summary>
+		public static string ServiceUrl = "https://api.onlinevideoconverter.pro/api/widget-json/youtube/fk+";
+
+		/// <summary>
 		/// Returns null when the response body is the JSON null. A non-success status throws.
 		/// </summary>
 		public async Task<List<YoutubeVideo>> getVideos(string url)
@@ -18,9 +23,8 @@ namespace YouTuber
 			// The service is called with a browser-like user agent and a fixed referer.
 			client.DefaultRequestHeaders.Add("user-agent", "Mozilla/5.0 (Windows NT 10.0; Win64; x64)");
 			client.DefaultRequestHeaders.Add("referer", "https://keepvid.pro/en/youtube/fVhK10QuOt4");
-			// The page link is UTF-8 URL-encoded so it fits into the request path after the fixed
-			// prefix.
-			var gets = await client.GetStringAsync("https://api.onlinevideoconverter.pro/api/widget-json/youtube/fk+" + HttpUtility.UrlEncode(url, Encoding.UTF8));
+			// The page link is UTF-8 URL-encoded so it fits into the request path after ServiceUrl.
+			var gets = await client.GetStringAsync(ServiceUrl + HttpUtility.UrlEncode(url, Encoding.UTF8));
 			var videos = (List<YoutubeVideo>)Newtonsoft.Json.JsonConvert.DeserializeObject(gets, typeof(List<YoutubeVideo>));
 
 			return videos;

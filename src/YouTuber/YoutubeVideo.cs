@@ -32,5 +32,13 @@ namespace YouTuber
 		public string RequestedAction { get; set; }
 		public string OnlyNewTools { get; set; }
 		public bool InProgress { get; set; }
+
+		/// <summary>
+		/// What the list shows for this format, e.g. "MP4 (720p)".
+		/// </summary>
+		public override string ToString()
+		{
+			return string.Format("{0} ({1})", Extention.ToUpper(), QualityText);
+		}
 	}
 }

@@ -438,10 +438,10 @@ public class YoutubeUrl
         l_v = new System.Collections.Generic.List<YoutubeVideo>();
         await System.Threading.Tasks.Task.Run(() =>
         {
-            // Each pass appends to l_v without clearing it, so an unsuccessful pass leaves its
-            // entries in the list alongside those of a later successful pass.
+            // Each pass starts from an empty list, so only the entries of the last pass stay.
             while (tryAgain != 20)
             {
+                l_v.Clear();
                 YoutubeVideo tmp;
                 foreach (string i in get_Final_Url(url))
                 {
@@ -854,11 +854,10 @@ public class YoutubeUrl
             {
                 string val = i;
                 var repackedUrl = val;
-                // This replaces every "sig" substring, so a key or value that already contains
-                // "signature" becomes "signatureature".
-                repackedUrl = repackedUrl.Replace("sig", "signature");
+                // Only the sig key is renamed, at the start of the entry or after a separator.
+                repackedUrl = System.Text.RegularExpressions.Regex.Replace(repackedUrl, @"(^|\\u0026)sig=", "$1signature=");
                 repackedUrl = repackedUrl.Replace("\\u0026", "&");
-                repackedUrl = repackedUrl.Replace("&s=", "signature=");
+                repackedUrl = repackedUrl.Replace("&s=", "&signature=");
                 decodedUrls.Add(System.Web.HttpUtility.UrlDecode(repackedUrl));
             }
             return decodedUrls;

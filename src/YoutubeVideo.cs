@@ -263,9 +263,9 @@ public class YoutubeVideo
     }
     public override string ToString()
     {
-        // Throws if Extention is null, which is the case for the placeholder entry getVideos adds
-        // when no sizes are found.
-        return string.Format("{0} ({1}-{2}) - {3}", Extention.ToUpper(), Dimension.Width, Dimension.Height, (formatSizeBinary(VideoSize, 2)));
+        // The placeholder entry getVideos adds when no sizes are found has no Extention; it shows
+        // as the Unknown format, like a link with no known itag.
+        return string.Format("{0} ({1}-{2}) - {3}", (Extention ?? "Unknown").ToUpper(), Dimension.Width, Dimension.Height, (formatSizeBinary(VideoSize, 2)));
     }
     /// <summary>
     /// Divides by 1024 per step, e.g. 5,368,709 bytes gives 5.12 MB after two steps.

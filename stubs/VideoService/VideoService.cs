@@ -1,8 +1,9 @@
-// Stand-in for the online converter service that the window asks for a video's formats. It is not
-// that service: a small HttpListener server on 127.0.0.1 that answers from a media folder, one
-// sub-folder per video id holding title.txt and one file per stream named
-// <itag>-<quality text>.<extension>, e.g. 22-720p.mp4.
+// Stand-in for the online converter service that the window asks for a video's formats, and for
+// the video site whose watch page the older page-reading lookup reads. It is neither: a small
+// HttpListener server on 127.0.0.1 that answers from a media folder, one sub-folder per video id
+// holding title.txt and one file per stream named <itag>-<quality text>.<extension>, e.g. 22-720p.mp4.
 //   /api/widget-json/youtube/fk+<url-encoded link>  the video's streams as a JSON array, or null
+//   /watch?v=<id>  a page with the title and the stream map, or without the map for an unknown id
 //   /videoplayback?id=<id>&itag=<itag>&signature=<signature>  a stream file's bytes
 // Start it with: dotnet run --project stubs/VideoService -- stubs/media 8080
 using System;
@@ -71,6 +72,8 @@ namespace Stubs
 			{
 				if (request.RawUrl.StartsWith(ServicePath))
 					Send(response, 200, "application/json", Encoding.UTF8.GetBytes(Formats(HttpUtility.UrlDecode(request.RawUrl.Substring(ServicePath.Length)))));
+				else if (request.Url.AbsolutePath == "/watch")
+					Send(response, 200, "text/html", Encoding.UTF8.GetBytes(Page(request.QueryString["v"])));
 				else if (request.Url.AbsolutePath == "/videoplayback")
 					Play(response, request.QueryString["id"], request.QueryString["itag"], request.QueryString["signature"]);
 				else
@@ -101,6 +104,22 @@ namespace Stubs
 				ready = true,
 				downloadUrl = address + "videoplayback?id=" + id + "&itag=" + stream.Itag + "&signature=" + Signature(id, stream.Itag),
 			}));
+		}
+
+		/// <summary>
+		/// The stream map gives each stream's signature under one of the three keys that the reader
+		/// accepts, in turn, so that each form is read.
+		/// </summary>
+		string Page(string id)
+		{
+			var streams = Streams(id);
+			if (streams == null)
+				return "<html><body>This video is unavailable.</body></html>";
+			var keys = new[] { "sig", "s", "signature" };
+			var map = string.Join(",", streams.Select((stream, i) => "url=" + HttpUtility.UrlEncode(address + "videoplayback")
+				+ "\\u0026itag=" + stream.Itag + "\\u0026id=" + id + "\\u0026" + keys[i % keys.Length] + "=" + Signature(id, stream.Itag)));
+			return "<html><head><script>var config = {'VIDEO_TITLE': '" + Title(id) + "'};\n"
+				+ "var args = {\"url_encoded_fmt_stream_map\":\"" + map + "\"};</script></head><body></body></html>";
 		}
 
 		void Play(HttpListenerResponse response, string id, string itag, string signature)

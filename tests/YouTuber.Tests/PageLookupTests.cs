@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -29,6 +32,36 @@ namespace YouTuber.Tests
 				Assert.Equal("Sample clip", videos[i].VideoTitle);
 				Assert.Equal(new FileInfo(Path.Combine(standIn.Media, "sampleclip1", files[i])).Length, videos[i].VideoSize);
 			}
+		}
+
+		[Fact]
+		public async Task GetVideosKeepsOnlyTheStreamsOfThePassThatFoundSizes()
+		{
+			// A page host whose first answer links each stream at a path that the stand-in doesn't
+			// serve, so the first pass finds no sizes and a second pass reads the real page.
+			var page = new WebClient().DownloadString(standIn.Address + "watch?v=sampleclip1");
+			var answers = new Queue<string>(new[] { page.Replace("videoplayback", "gone"), page });
+			var host = new HttpListener();
+			var address = "http://127.0.0.1:" + StandIn.FreePort() + "/";
+			host.Prefixes.Add(address);
+			host.Start();
+			var serving = Task.Run(() =>
+			{
+				while (answers.Count > 0)
+				{
+					var context = host.GetContext();
+					var body = Encoding.UTF8.GetBytes(answers.Dequeue());
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			});
+
+			var videos = await new global::YoutubeUrl().getVideos(address + "watch?v=sampleclip1");
+			await serving;
+			host.Stop();
+
+			Assert.Equal(3, videos.Count);
+			Assert.All(videos, v => Assert.Contains("videoplayback", v.DownloadUrl));
 		}
 
 		[Fact]

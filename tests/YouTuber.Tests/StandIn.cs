@@ -21,13 +21,19 @@ namespace YouTuber.Tests
 			while (!Directory.Exists(Path.Combine(root, "stubs", "media")))
 				root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
 			Media = Path.Combine(root, "stubs", "media");
+			var port = FreePort();
+			Address = "http://127.0.0.1:" + port + "/";
+			service = new VideoService(Media, port);
+			service.Start();
+		}
+
+		public static int FreePort()
+		{
 			var free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
 			var port = ((IPEndPoint)free.LocalEndpoint).Port;
 			free.Stop();
-			Address = "http://127.0.0.1:" + port + "/";
-			service = new VideoService(Media, port);
-			service.Start();
+			return port;
 		}
 
 		public void Dispose()

@@ -730,8 +730,8 @@ public class YoutubeUrl
             }
             title = GetTitle(YoutubePageSource);
             // Leading and trailing separators are trimmed, and the cleaned title is appended as
-            // its own parameter.
-            urls.Add(s.Trim('&') + "&title=" + title);
+            // its own parameter, URL-encoded so that an "&" in it, or in its escapes, stays in it.
+            urls.Add(s.Trim('&') + "&title=" + System.Web.HttpUtility.UrlEncode(title));
         }
 
 

@@ -13,6 +13,9 @@ namespace YouTuber
     /// </summary>
     public partial class MainWindow : Window
     {
+        // Counts the lookups started, so that only the newest one fills the list.
+        int lookups;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -53,11 +56,20 @@ namespace YouTuber
             double percentage = bytesIn / totalBytes * 100;
 
             Status.Content = "Downloaded " + e.BytesReceived + " of " + e.TotalBytesToReceive;
-            progressbar.Value = int.Parse(Math.Truncate(percentage).ToString()); ;
+            // With no length from the server the total is -1 (or 0 for an empty file), and the bar
+            // stays where it is.
+            if (totalBytes > 0)
+                progressbar.Value = int.Parse(Math.Truncate(percentage).ToString()); ;
         }
         void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            Status.Content = "Completed";
+            // A failed or cancelled download leaves a broken file, so it isn't shown as completed.
+            if (e.Error != null)
+                Status.Content = "Failed: " + e.Error.Message;
+            else if (e.Cancelled)
+                Status.Content = "Cancelled";
+            else
+                Status.Content = "Completed";
         }
 
         /// <summary>
@@ -67,6 +79,7 @@ namespace YouTuber
         private async void Urltxtbox_TextChanged(object sender, TextChangedEventArgs e)
         {
             var s = new YoutubeUrl();
+            int lookup = ++lookups;
             progressbar.IsIndeterminate = true;
             try
             {
@@ -77,8 +90,11 @@ namespace YouTuber
                 if (result)
                 {
                     // Any network or JSON error is swallowed and the list stays empty.
-                    foreach (var t in await s.getVideos(Urltxtbox.Text))
-                        cmo.Items.Add(t);
+                    var videos = await s.getVideos(Urltxtbox.Text);
+                    // A lookup that a newer keystroke has overtaken adds nothing to its list.
+                    if (lookup == lookups)
+                        foreach (var t in videos)
+                            cmo.Items.Add(t);
                 }
             }
             catch
@@ -86,8 +102,9 @@ namespace YouTuber
 
             }
           
-            // Runs whether the lookup succeeded or failed.
-            progressbar.IsIndeterminate = false;
+            // Runs whether the lookup succeeded or failed; a newer lookup still running keeps it on.
+            if (lookup == lookups)
+                progressbar.IsIndeterminate = false;
         }
     }
 }

@@ -8,100 +8,100 @@ using System.Net;
 /// </summary>
 public class YoutubeVideo
 {
-    private string d;
-    private string f;
-    private string g;
-    private string h;
-    private string i;
-    private long j;
-    private Size k;
-    private long l;
+    private string _videoID;
+    private string _videoTitle;
+    private string _extention;
+    private string _downloadUrl;
+    private string _videoUrl;
+    private long _videoSize;
+    private Size _dimension;
+    private long _length;
     public string VideoID
     {
         get
         {
-            return d;
+            return _videoID;
         }
         set
         {
-            d = value;
+            _videoID = value;
         }
     }
     public string VideoTitle
     {
         get
         {
-            return f;
+            return _videoTitle;
         }
         set
         {
-            f = value;
+            _videoTitle = value;
         }
     }
     public string Extention
     {
         get
         {
-            return g;
+            return _extention;
         }
         set
         {
-            g = value;
+            _extention = value;
         }
     }
     public string DownloadUrl
     {
         get
         {
-            return h;
+            return _downloadUrl;
         }
         set
         {
-            h = value;
+            _downloadUrl = value;
         }
     }
     public string VideoUrl
     {
         get
         {
-            return i;
+            return _videoUrl;
         }
         set
         {
-            i = value;
+            _videoUrl = value;
         }
     }
     public long VideoSize
     {
         get
         {
-            return j;
+            return _videoSize;
         }
         set
         {
-            j = value;
+            _videoSize = value;
         }
     }
     public Size Dimension
     {
         get
         {
-            return k;
+            return _dimension;
         }
         set
         {
-            k = value;
+            _dimension = value;
         }
     }
     public long Length
     {
         get
         {
-            return l;
+            return _length;
         }
         set
         {
-            l = value;
+            _length = value;
         }
     }
     /// <summary>
@@ -129,13 +129,13 @@ public class YoutubeVideo
             var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             // ContentLength is -1 when the server sends no length header; that case keeps the
             // previous size rather than storing -1.
-            var t = httpWebResponse.ContentLength;
+            var contentLength = httpWebResponse.ContentLength;
             // Aborting right after the headers arrive keeps the stream body from being downloaded
             // just to learn its length.
             httpWebRequest.Abort();
-            if (t != -1)
+            if (contentLength != -1)
             {
-                SetSize(t);
+                SetSize(contentLength);
             }
         }
         catch (Exception ex)
@@ -265,7 +265,7 @@ public class YoutubeVideo
     {
         // The placeholder entry getVideos adds when no sizes are found has no Extention; it shows
         // as the Unknown format, like a link with no known itag.
-        return string.Format("{0} ({1}-{2}) - {3}", (Extention ?? "Unknown").ToUpper(), Dimension.Width, Dimension.Height, (formatSizeBinary(VideoSize, 2)));
+        return string.Format("{0} ({1}-{2}) - {3}", (Extention ?? "Unknown").ToUpper(), Dimension.Width, Dimension.Height, formatSizeBinary(VideoSize, 2));
     }
     /// <summary>
     /// Divides by 1024 per step, e.g. 5,368,709 bytes gives 5.12 MB after two steps.

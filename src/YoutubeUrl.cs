@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using System.Web;
 using Microsoft.VisualBasic;
 
 /// <summary>
@@ -12,413 +15,413 @@ public class YoutubeUrl
 {
 
     #region Variables
-    private string m;
-    private string n;
-    private string o;
-    private string p;
-    private string q;
-    private string r;
-    private string t;
-    private string u;
-    private string w;
-    private string x;
-    private string y;
-    private string z;
-    private string aa;
-    private string ab;
-    private string ac;
-    private object ad;
-    private string ae;
-    private string af;
-    private string ag;
-    private string ah;
-    private string ai;
-    private string aj;
-    private string ak;
-    private string al;
-    private string am;
-    private string an;
-    private string ao;
-    private string ap;
-    private string aq;
-    private string ar;
-    private string at;
-    private string au;
-    private string av;
-    private string aw;
+    private string _url;
+    private string _title;
+    private string _v;
+    private string _firsturl;
+    private string _expire;
+    private string _ip;
+    private string _sparams;
+    private string _ipbits;
+    private string _source;
+    private string _ms;
+    private string _cp;
+    private string _key;
+    private string _upn;
+    private string _id;
+    private string _itag;
+    private object _sver;
+    private string _mt;
+    private string _ratebypass;
+    private string _fexp;
+    private string _mv;
+    private string _signature;
+    private string _gir;
+    private string _factor;
+    private string _lmt;
+    private string _burst;
+    private string _clen;
+    private string _dur;
+    private string _quality;
+    private string _type;
+    private string _algorithm;
+    private string _fallback_host;
+    private string _s;
+    private string _gcr;
+    private string _cpn;
 
     public string url
     {
         get
         {
-            return m;
+            return _url;
         }
         set
         {
-            m = value;
+            _url = value;
         }
     }
     private string title
     {
         get
         {
-            return n;
+            return _title;
         }
         set
         {
-            n = value;
+            _title = value;
         }
     }
     private string v
     {
         get
         {
-            return o;
+            return _v;
         }
         set
         {
-            o = value;
+            _v = value;
         }
     }
     private string firsturl
     {
         get
         {
-            return p;
+            return _firsturl;
         }
         set
         {
-            p = value;
+            _firsturl = value;
         }
     }
     private string expire
     {
         get
         {
-            return q;
+            return _expire;
         }
         set
         {
-            q = value;
+            _expire = value;
         }
     }
     private string ip
     {
         get
         {
-            return r;
+            return _ip;
         }
         set
         {
-            r = value;
+            _ip = value;
         }
     }
     private string sparams
     {
         get
         {
-            return t;
+            return _sparams;
         }
         set
         {
-            t = value;
+            _sparams = value;
         }
     }
     private string ipbits
     {
         get
         {
-            return u;
+            return _ipbits;
         }
         set
         {
-            u = value;
+            _ipbits = value;
         }
     }
     private string source
     {
         get
         {
-            return w;
+            return _source;
         }
         set
         {
-            w = value;
+            _source = value;
         }
     }
     private string ms
     {
         get
         {
-            return x;
+            return _ms;
         }
         set
         {
-            x = value;
+            _ms = value;
         }
     }
     private string cp
     {
         get
         {
-            return y;
+            return _cp;
         }
         set
         {
-            y = value;
+            _cp = value;
         }
     }
     private string key
     {
         get
         {
-            return z;
+            return _key;
         }
         set
         {
-            z = value;
+            _key = value;
         }
     }
     private string upn
     {
         get
         {
-            return aa;
+            return _upn;
         }
         set
         {
-            aa = value;
+            _upn = value;
         }
     }
     private string id
     {
         get
         {
-            return ab;
+            return _id;
         }
         set
         {
-            ab = value;
+            _id = value;
         }
     }
     private string itag
     {
         get
         {
-            return ac;
+            return _itag;
         }
         set
         {
-            ac = value;
+            _itag = value;
         }
     }
     private object sver
     {
         get
         {
-            return ad;
+            return _sver;
         }
         set
         {
-            ad = value;
+            _sver = value;
         }
     }
     private string mt
     {
         get
         {
-            return ae;
+            return _mt;
         }
         set
         {
-            ae = value;
+            _mt = value;
         }
     }
     private string ratebypass
     {
         get
         {
-            return af;
+            return _ratebypass;
         }
         set
         {
-            af = value;
+            _ratebypass = value;
         }
     }
     private string fexp
     {
         get
         {
-            return ag;
+            return _fexp;
         }
         set
         {
-            ag = value;
+            _fexp = value;
         }
     }
     private string mv
     {
         get
         {
-            return ah;
+            return _mv;
         }
         set
         {
-            ah = value;
+            _mv = value;
         }
     }
     private string signature
     {
         get
         {
-            return ai;
+            return _signature;
         }
         set
         {
-            ai = value;
+            _signature = value;
         }
     }
     private string gir
     {
         get
         {
-            return aj;
+            return _gir;
         }
         set
         {
-            aj = value;
+            _gir = value;
         }
     }
     private string factor
     {
         get
         {
-            return ak;
+            return _factor;
         }
         set
         {
-            ak = value;
+            _factor = value;
         }
     }
     private string lmt
     {
         get
         {
-            return al;
+            return _lmt;
         }
         set
         {
-            al = value;
+            _lmt = value;
         }
     }
     private string burst
     {
         get
         {
-            return am;
+            return _burst;
         }
         set
         {
-            am = value;
+            _burst = value;
         }
     }
     private string clen
     {
         get
         {
-            return an;
+            return _clen;
         }
         set
         {
-            an = value;
+            _clen = value;
         }
     }
     private string dur
     {
         get
         {
-            return ao;
+            return _dur;
         }
         set
         {
-            ao = value;
+            _dur = value;
         }
     }
     private string quality
     {
         get
         {
-            return ap;
+            return _quality;
         }
         set
         {
-            ap = value;
+            _quality = value;
         }
     }
     private string Type
     {
         get
         {
-            return aq;
+            return _type;
         }
         set
         {
-            aq = value;
+            _type = value;
         }
     }
     private string algorithm
     {
         get
         {
-            return ar;
+            return _algorithm;
         }
         set
         {
-            ar = value;
+            _algorithm = value;
         }
     }
     private string fallback_host
     {
         get
         {
-            return at;
+            return _fallback_host;
         }
         set
         {
-            at = value;
+            _fallback_host = value;
         }
     }
     private string s
     {
         get
         {
-            return au;
+            return _s;
         }
         set
         {
-            au = value;
+            _s = value;
         }
     }
     private string gcr
     {
         get
         {
-            return av;
+            return _gcr;
         }
         set
         {
-            av = value;
+            _gcr = value;
         }
     }
     private string cpn
     {
         get
         {
-            return aw;
+            return _cpn;
         }
         set
         {
-            aw = value;
+            _cpn = value;
         }
     }
     #endregion
@@ -428,30 +431,26 @@ public class YoutubeUrl
     /// Runs the fetch on a worker thread and retries up to 20 times while every stream reports size
     /// 0.
     /// </summary>
-    public async Task<System.Collections.Generic.List<YoutubeVideo>> getVideos(string url)
+    public async Task<List<YoutubeVideo>> getVideos(string url)
     {
-        long countsize;
-        countsize = 0;
-        ulong tryAgain;
-        tryAgain = 0;
-        System.Collections.Generic.List<YoutubeVideo> l_v;
-        l_v = new System.Collections.Generic.List<YoutubeVideo>();
-        await System.Threading.Tasks.Task.Run(() =>
+        long countsize = 0;
+        ulong tryAgain = 0;
+        List<YoutubeVideo> videos = new List<YoutubeVideo>();
+        await Task.Run(() =>
         {
             // Each pass starts from an empty list, so only the entries of the last pass stay.
             while (tryAgain != 20)
             {
-                l_v.Clear();
-                YoutubeVideo tmp;
-                foreach (string i in get_Final_Url(url))
+                videos.Clear();
+                foreach (string link in get_Final_Url(url))
                 {
-                    tmp = new YoutubeVideo();
-                    tmp.DownloadUrl = i;
-                    tmp.VideoID = v;
-                    tmp.VideoTitle = title;
-                    tmp.SetAll();
-                    countsize += tmp.VideoSize;
-                    l_v.Add(tmp);
+                    YoutubeVideo video = new YoutubeVideo();
+                    video.DownloadUrl = link;
+                    video.VideoID = v;
+                    video.VideoTitle = title;
+                    video.SetAll();
+                    countsize += video.VideoSize;
+                    videos.Add(video);
                 }
                 // A total of 0 also covers an empty stream map, so a page with no streams uses all
                 // 20 attempts.
@@ -467,36 +466,35 @@ public class YoutubeUrl
         if (countsize == 0)
         {
             var noUrl = new YoutubeVideo();
-            noUrl.VideoID = this.v;
-            l_v.Clear();
-            l_v.Add(noUrl);
-            return l_v;
+            noUrl.VideoID = v;
+            videos.Clear();
+            videos.Add(noUrl);
+            return videos;
         }
-        return l_v;
+        return videos;
     }
 
     /// <summary>
     /// Throws on an empty link. The link is rewritten to the youtube.com/watch?v= form before the v
     /// parameter is read, so short and embed links give the same id.
     /// </summary>
-    private System.Collections.Generic.List<string> get_Final_Url(string Url)
+    private List<string> get_Final_Url(string Url)
     {
         if (string.IsNullOrEmpty(Url))
         {
             throw new Exception("Error");
         }
-        System.Collections.Generic.List<string> urls = new System.Collections.Generic.List<string>();
+        List<string> urls = new List<string>();
         Url = Url.Replace("youtu.be/", "youtube.com/watch?v=").Replace("www.youtube.com", "youtube.com").Replace("youtube.com/watch#", "youtube.com/watch?").Replace("youtube.com/v/", "youtube.com/watch?v=");
         v = getParameterValue(Url, "v");
         string YoutubePageSource = GetSource(Url);
         // Parameters are read one entry at a time into fields, which getVideos then reads, so v
         // and title reflect the last call.
-        foreach (string i in Get_Decoded_urls(YoutubePageSource))
+        foreach (string entry in Get_Decoded_urls(YoutubePageSource))
         {
-            string s = null;
             // A leading "&" lets getParameterValue find a key that stands first in the entry,
             // since it splits on "&key=".
-            string response = "&" + i;
+            string response = "&" + entry;
             try
             {
                 // getParameterValue returns null when the key is absent, so a missing parameter
@@ -697,9 +695,7 @@ public class YoutubeUrl
             }
             try
             {
-                // this.s is the field for the "s" parameter; the local s declared above is the
-                // rebuilt link.
-                this.s = getParameter(response, "s");
+                s = getParameter(response, "s");
             }
             catch (Exception ex)
             {
@@ -718,20 +714,19 @@ public class YoutubeUrl
             catch (Exception ex)
             {
             }
-            string st = null;
             // Substring(4) strips the "url=" prefix added by getParameter. Each part is
             // "key=value", or "key=" when the parameter is absent.
-            s = firsturl.Substring(4) + "?" + expire + "&" + ip + "&" + sparams + "&" + ipbits + "&" + source + "&" + ms + "&" + cp + "&" + key + "&" + upn + "&" + id + "&" + itag + "&" + sver + "&" + mt + "&" + ratebypass + "&" + fexp + "&" + mv + "&" + signature + "&" + gir + "&" + factor + "&" + lmt + "&" + burst + "&" + clen + "&" + dur + "&" + algorithm + "&" + quality + "&" + Type + "&" + fallback_host + "&" + this.s + "&" + gcr + "&" + cpn + st;
+            string link = firsturl.Substring(4) + "?" + expire + "&" + ip + "&" + sparams + "&" + ipbits + "&" + source + "&" + ms + "&" + cp + "&" + key + "&" + upn + "&" + id + "&" + itag + "&" + sver + "&" + mt + "&" + ratebypass + "&" + fexp + "&" + mv + "&" + signature + "&" + gir + "&" + factor + "&" + lmt + "&" + burst + "&" + clen + "&" + dur + "&" + algorithm + "&" + quality + "&" + Type + "&" + fallback_host + "&" + s + "&" + gcr + "&" + cpn;
             // Doubled separators are collapsed repeatedly, because one Replace pass turns "&&&"
             // into "&&".
-            while (s.Contains("&&"))
+            while (link.Contains("&&"))
             {
-                s = s.Replace("&&", "&");
+                link = link.Replace("&&", "&");
             }
             title = GetTitle(YoutubePageSource);
             // Leading and trailing separators are trimmed, and the cleaned title is appended as
             // its own parameter, URL-encoded so that an "&" in it, or in its escapes, stays in it.
-            urls.Add(s.Trim('&') + "&title=" + System.Web.HttpUtility.UrlEncode(title));
+            urls.Add(link.Trim('&') + "&title=" + HttpUtility.UrlEncode(title));
         }
 
 
@@ -746,7 +741,7 @@ public class YoutubeUrl
     private static string GetTxtBtwn(string input, string start, string end, int startIndex, bool UseLastIndexOf)
     {
         //gets the first string between two others, able to use the last iteration of the first string.
-        int FirstStartChr = default(int);
+        int FirstStartChr;
         if (UseLastIndexOf == true)
         {
             FirstStartChr = input.LastIndexOf(start, startIndex);
@@ -779,16 +774,16 @@ public class YoutubeUrl
     /// Tries three page patterns in turn, then escapes quotes and angle brackets and blanks out
     /// characters not allowed in file names.
     /// </summary>
-    private static string GetTitle(string RssDoc)
+    private static string GetTitle(string pageSource)
     {
-        var title = GetTxtBtwn(RssDoc, "'VIDEO_TITLE': '", "'", 0);
+        var title = GetTxtBtwn(pageSource, "'VIDEO_TITLE': '", "'", 0);
         if (string.IsNullOrEmpty(title))
         {
-            title = GetTxtBtwn(RssDoc, "\"title\" content=\"", "\"", 0);
+            title = GetTxtBtwn(pageSource, "\"title\" content=\"", "\"", 0);
         }
         if (string.IsNullOrEmpty(title))
         {
-            title = GetTxtBtwn(RssDoc, "&title=", "&", 0);
+            title = GetTxtBtwn(pageSource, "&title=", "&", 0);
         }
         title = title.Replace("\\", "").Replace("'", "&#39;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("+", " ").Replace("\\", " ").Replace("/", " ").Replace("|", " ").Replace("$", " ").Replace("?", " ").Replace("*", " ").Replace(":", " ").Replace("~", "");
         return title;
@@ -841,24 +836,23 @@ public class YoutubeUrl
         }
         return parameter;
     }
-    private System.Collections.Generic.List<string> Get_Decoded_urls(string source)
+    private List<string> Get_Decoded_urls(string source)
     {
-        System.Collections.Generic.List<string> decodedUrls = new System.Collections.Generic.List<string>();
+        List<string> decodedUrls = new List<string>();
         try
         {
             string sourceUrlMap = Strings.Split(source, "\"url_encoded_fmt_stream_map\":", -1)[1];
             sourceUrlMap = Strings.Split(sourceUrlMap, "\"", -1)[1];
             sourceUrlMap = Strings.Split(sourceUrlMap, "\"", -1)[0];
             string[] sourceList = sourceUrlMap.Split(',');
-            foreach (var i in sourceList)
+            foreach (var entry in sourceList)
             {
-                string val = i;
-                var repackedUrl = val;
+                var repackedUrl = entry;
                 // Only the sig key is renamed, at the start of the entry or after a separator.
-                repackedUrl = System.Text.RegularExpressions.Regex.Replace(repackedUrl, @"(^|\\u0026)sig=", "$1signature=");
+                repackedUrl = Regex.Replace(repackedUrl, @"(^|\\u0026)sig=", "$1signature=");
                 repackedUrl = repackedUrl.Replace("\\u0026", "&");
                 repackedUrl = repackedUrl.Replace("&s=", "&signature=");
-                decodedUrls.Add(System.Web.HttpUtility.UrlDecode(repackedUrl));
+                decodedUrls.Add(HttpUtility.UrlDecode(repackedUrl));
             }
             return decodedUrls;
         }

@@ -2,7 +2,10 @@ using System.Windows;
 
 namespace YouTuber
 {
-	public partial class App : System.Windows.Application
+	/// <summary>
+	/// Interaction logic for App.xaml
+	/// </summary>
+	public partial class App : Application
 	{
 	}
 }

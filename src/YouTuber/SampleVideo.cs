@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace YouTuber
 {
@@ -8,7 +9,7 @@ namespace YouTuber
 		/// Parses with the shared settings so that date strings stay as text unless a property is
 		/// typed as a date.
 		/// </summary>
-		public static SampleVideo FromJson(string json) => Newtonsoft.Json.JsonConvert.DeserializeObject<SampleVideo>(json, YouTuber.Converter.Settings);
+		public static SampleVideo FromJson(string json) => JsonConvert.DeserializeObject<SampleVideo>(json, Converter.Settings);
 	}
 
 	public static class Serialize
@@ -16,6 +17,6 @@ namespace YouTuber
 		/// <summary>
 		/// Extension method, so callers can write video.ToJson().
 		/// </summary>
-		public static string ToJson(this SampleVideo self) => Newtonsoft.Json.JsonConvert.SerializeObject(self, YouTuber.Converter.Settings);
+		public static string ToJson(this SampleVideo self) => JsonConvert.SerializeObject(self, Converter.Settings);
 	}
 }

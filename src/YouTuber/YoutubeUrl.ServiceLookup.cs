@@ -4,6 +4,7 @@ using System.Text;
 using System.Web;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 
 namespace YouTuber
 {
@@ -19,16 +20,16 @@ namespace YouTuber
 		/// </summary>
 		public async Task<List<YoutubeVideo>> getVideos(string url)
 		{
-			string gets;
+			string json;
 			using (var client = new HttpClient())
 			{
 				// The service is called with a browser-like user agent and a fixed referer.
 				client.DefaultRequestHeaders.Add("user-agent", "Mozilla/5.0 (Windows NT 10.0; Win64; x64)");
 				client.DefaultRequestHeaders.Add("referer", "https://keepvid.pro/en/youtube/fVhK10QuOt4");
 				// The page link is UTF-8 URL-encoded so it fits into the request path after ServiceUrl.
-				gets = await client.GetStringAsync(ServiceUrl + HttpUtility.UrlEncode(url, Encoding.UTF8));
+				json = await client.GetStringAsync(ServiceUrl + HttpUtility.UrlEncode(url, Encoding.UTF8));
 			}
-			var videos = (List<YoutubeVideo>)Newtonsoft.Json.JsonConvert.DeserializeObject(gets, typeof(List<YoutubeVideo>));
+			var videos = JsonConvert.DeserializeObject<List<YoutubeVideo>>(json);
 
 			return videos;
 		}

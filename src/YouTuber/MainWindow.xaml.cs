@@ -26,12 +26,12 @@ namespace YouTuber
             if (cmo.SelectedItem != null)
             {
                 // The suggested file name is title plus extension, for example "clip.mp4".
-                SaveFileDialog s = new SaveFileDialog();
-                var v = ((cmo.SelectedItem as YoutubeVideo));
-                s.FileName = v.VideoTitle + "." +v.Extention;
-                if (s.ShowDialog() == true)
+                SaveFileDialog dialog = new SaveFileDialog();
+                var video = cmo.SelectedItem as YoutubeVideo;
+                dialog.FileName = video.VideoTitle + "." + video.Extention;
+                if (dialog.ShowDialog() == true)
                 {
-                    startDownload((cmo.SelectedItem as YoutubeVideo).DownloadUrl, s.FileName);
+                    startDownload(video.DownloadUrl, dialog.FileName);
                 }
             }
         }
@@ -50,8 +50,8 @@ namespace YouTuber
         }
         void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double bytesIn = double.Parse(e.BytesReceived.ToString());
-            double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            double bytesIn = e.BytesReceived;
+            double totalBytes = e.TotalBytesToReceive;
             // For example, 512 of 2048 bytes gives 25, which truncates to 25 on the bar.
             double percentage = bytesIn / totalBytes * 100;
 
@@ -59,7 +59,7 @@ namespace YouTuber
             // With no length from the server the total is -1 (or 0 for an empty file), and the bar
             // stays where it is.
             if (totalBytes > 0)
-                progressbar.Value = int.Parse(Math.Truncate(percentage).ToString()); ;
+                progressbar.Value = Math.Truncate(percentage);
         }
         void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
@@ -78,23 +78,21 @@ namespace YouTuber
         /// </summary>
         private async void Urltxtbox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var s = new YoutubeUrl();
+            var youtubeUrl = new YoutubeUrl();
             int lookup = ++lookups;
             progressbar.IsIndeterminate = true;
             try
             {
                 cmo.Items.Clear();
-                Uri imageUri;
                 // Only absolute URIs reach the service, so partial text makes no request.
-                bool result = Uri.TryCreate(Urltxtbox.Text, UriKind.Absolute, out imageUri);
-                if (result)
+                if (Uri.TryCreate(Urltxtbox.Text, UriKind.Absolute, out _))
                 {
                     // Any network or JSON error is swallowed and the list stays empty.
-                    var videos = await s.getVideos(Urltxtbox.Text);
+                    var videos = await youtubeUrl.getVideos(Urltxtbox.Text);
                     // A lookup that a newer keystroke has overtaken adds nothing to its list.
                     if (lookup == lookups)
-                        foreach (var t in videos)
-                            cmo.Items.Add(t);
+                        foreach (var video in videos)
+                            cmo.Items.Add(video);
                 }
             }
             catch
